@@ -271,7 +271,7 @@ public class GrapplingHook : NetworkBehaviour
             if (isHookedObjectKinematic)
             {
                 // If the object is kinematic, directly move it towards the hook
-                hookedObject.position = Vector3.MoveTowards(hookedObject.position, grapplePoint,
+                hookedObject.position = Vector3.MoveTowards(hookedObject.position, hookPoint.position,
                     objectPullSpeed * Time.deltaTime);
             }
             else

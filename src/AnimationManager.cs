@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class AnimationManager : MonoBehaviour
+{
+    public Animator anim;
+}

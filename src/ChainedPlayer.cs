@@ -1,0 +1,25 @@
+using Mirror;
+using UnityEngine;
+
+public class ChainedPlayer : NetworkBehaviour
+{
+    public float chainLength = 5f;
+    private NetworkIdentity leader;
+
+    public void SetLeader(NetworkIdentity newLeader)
+    {
+        leader = newLeader;
+    }
+
+    void FixedUpdate()
+    {
+        if (leader == null) return;
+
+        // Bring a player who stands beyond the chain back to its length
+        Vector3 offset = transform.position - leader.transform.position;
+        if (offset.magnitude > chainLength)
+        {
+            transform.position = leader.transform.position + offset.normalized * chainLength;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class FirstPersonController : MonoBehaviour
+{
+    public bool isGrapling;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class SmoothLook : MonoBehaviour
+{
+    public bool isGrap;
+    public bool look;
+}
