@@ -15,7 +15,6 @@ public class ChainedPlayer : NetworkBehaviour
     {
         if (leader == null) return;
 
-        // Bring a player who stands beyond the chain back to its length
         Vector3 offset = transform.position - leader.transform.position;
         if (offset.magnitude > chainLength)
         {

@@ -100,7 +100,7 @@ public class GameTests
         Play("look 8 0.5 0", "Mouse0", "Mouse0");
         Assert.True(scene.Crate.velocity.x < 0);
 
-        Play("", "", "look -8 0.5 0", "Mouse0", "Mouse0");
+        Play("look -8 0.5 0", "Mouse0", "Mouse0");
         float before = Vector3.Distance(scene.Block.position, Hook.hookPoint.position);
         Play("Mouse0");
         float after = Vector3.Distance(scene.Block.position, Hook.hookPoint.position);
@@ -116,7 +116,7 @@ public class GameTests
         Assert.False(Hook.gunVfx.activeSelf);
         Assert.Equal(0, Body.velocity.magnitude);
 
-        Play("", "look 0 1.6 5");
+        Play("look 0 1.6 5");
         scene.Player1.transform.position = new Vector3(0, 0, -0.8f);
         Play("F");
         Assert.False(Body.isKinematic);
@@ -126,7 +126,6 @@ public class GameTests
     [Fact]
     public void PullSpeedIsHeldAtMaxPullSpeed()
     {
-        Play("");
         Hook.pullIncreaseRate = 10000;
         Play("Mouse0", "Mouse0");
 
