@@ -40,6 +40,7 @@ public class GrapplingHook : NetworkBehaviour
     public GameObject spawnPrefab;
     public TwoBoneIKConstraint leftHandRig;
     public FollowPos leftHandFPos;
+    private GameObject spawnedAnchor;
     void Start()
     {
         manager = GetComponent<GameManager>();
@@ -148,8 +149,10 @@ public class GrapplingHook : NetworkBehaviour
         if (spawnPrefab != null)
         {
             Quaternion rotation = Quaternion.LookRotation(normal);
+            if (spawnedAnchor != null) NetworkServer.Destroy(spawnedAnchor);
             GameObject spawnedObject = Instantiate(spawnPrefab, position, rotation);
             NetworkServer.Spawn(spawnedObject); // Spawn the object on the server
+            spawnedAnchor = spawnedObject;
             leftHandRig.weight = 1; 
             leftHandFPos.pos = spawnedObject.transform.GetChild(0).transform;
             RpcSetHandPosition(spawnedObject); // Notify all clients about the spawned object
@@ -337,7 +340,7 @@ public class GrapplingHook : NetworkBehaviour
     {
         if (!isServer)
         {
-            if (NetworkServer.spawned.TryGetValue(objectNetId, out NetworkIdentity netIdentity))
+            if (NetworkClient.spawned.TryGetValue(objectNetId, out NetworkIdentity netIdentity))
             {
                 Rigidbody component = netIdentity.GetComponent<Rigidbody>();
                 if (component != null)

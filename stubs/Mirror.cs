@@ -52,6 +52,17 @@ namespace Mirror
             player.GetComponent<NetworkIdentity>().isLocalPlayer = conn.connectionId == 0;
             Spawn(player);
         }
+
+        public static void Destroy(GameObject obj)
+        {
+            spawned.Remove(obj.GetComponent<NetworkIdentity>().netId);
+            obj.SetActive(false);
+        }
+    }
+
+    public static class NetworkClient
+    {
+        public static Dictionary<uint, NetworkIdentity> spawned => NetworkServer.spawned;
     }
 
     public class NetworkManager : MonoBehaviour
